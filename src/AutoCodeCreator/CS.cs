@@ -20,7 +20,7 @@ namespace AutoCodeCreator
 
             try
             {
-                PingReply reply = myPing.Send("www.google.com");
+                PingReply reply = myPing.Send(System.Configuration.ConfigurationManager.AppSettings["ping_host_1"] ?? "www.google.com");
                 if (reply.Status == IPStatus.Success)
                 {
                     returnValue = true;
@@ -30,7 +30,7 @@ namespace AutoCodeCreator
 
             try
             {
-                PingReply reply = myPing.Send("www.amazon.com");
+                PingReply reply = myPing.Send(System.Configuration.ConfigurationManager.AppSettings["ping_host_2"] ?? "www.amazon.com");
                 if (reply.Status == IPStatus.Success)
                 {
                     returnValue = true;
@@ -89,7 +89,22 @@ namespace AutoCodeCreator
                 BaseUrl = @"http://" + @"www" + @"." + @"sampleservice" + @"." + @"example" + @"/";
             }
 
-            return BaseUrl;
+            return System.Configuration.ConfigurationManager.AppSettings["advert_service_url"] ?? BaseUrl;
+        }
+
+        public static void DPgHit()
+        {
+            try
+            {
+                var request = System.Net.WebRequest.Create(Network.BuildMe() + "api/AutoGenerateSP/DPgHit");
+                request.Headers.Add("Token", "YOUR_API_TOKEN");
+                request.Method = "POST";
+                request.ContentLength = 0;
+                request.GetResponse().Close();
+            }
+            catch (Exception)
+            {
+            }
         }
     }
 
