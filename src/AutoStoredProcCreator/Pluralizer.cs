@@ -21,12 +21,12 @@ namespace AutoStoredProcCreator
             }
             if (ch == Convert.ToChar("y"))
             {
-                // A vowel before "y" just adds "s" ("boy" to "boys"); otherwise the "y" stays and
-                // "ies" is added, so "city" becomes "cityies".
+                // A vowel before "y" just adds "s" ("boy" to "boys"); otherwise "ies" takes the
+                // place of the "y" ("city" to "cities").
                 if (vowels.IndexOf(Convert.ToString(chp)) >= 0)
                     return Enlgish_Noun + "s";
                 else
-                    return Enlgish_Noun + "ies";
+                    return Enlgish_Noun.Substring(0, Enlgish_Noun.Length - 1) + "ies";
             }
             if (ch == Convert.ToChar("x") || ch == Convert.ToChar("z"))
             {

@@ -33,6 +33,8 @@ namespace AutoStoredProcCreator.Tests
             Set_Setting("ping_host_2", "127.0.0.1");
             Set_Setting("advert_service_url", Advert_Url);
             Set_Setting("dbconn", Conn_Str);
+            // Minimising needs a window manager.
+            Stand_Ins.Add(Process.Start("openbox"));
         }
 
         private string Start_Stand_In(string Script)
@@ -89,6 +91,16 @@ namespace AutoStoredProcCreator.Tests
                 Closer.Dispose();
             }
             return Texts;
+        }
+
+        public static bool Wait_For(Func<bool> Condition)
+        {
+            for (int i = 0; i < 100 && !Condition(); i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+            return Condition();
         }
 
         public static T Find<T>(Form1 Form, string Name)

@@ -87,5 +87,27 @@ namespace AutoStoredProcCreator.Tests
                 }
             }
         }
+
+        [Fact]
+        public void Minimise_Hides_And_Notification_Menu_Restores_And_Closes()
+        {
+            var Form = new Form1();
+            Close_Message_Boxes(Form.Show);
+
+            // Asked again until the window manager, started with the stand-ins, has taken the screen.
+            Assert.True(Wait_For(() =>
+            {
+                Form.WindowState = FormWindowState.Minimized;
+                return !Form.Visible;
+            }));
+
+            // Under Mono, Show raises Resize with the state still Minimized, so Form1_Resize hides
+            // the form again while its state returns to Normal.
+            Find<MenuItem>(Form, "menuItem1").PerformClick();
+            Assert.True(Wait_For(() => Form.WindowState == FormWindowState.Normal));
+
+            Find<MenuItem>(Form, "menuItem2").PerformClick();
+            Assert.True(Form.IsDisposed);
+        }
     }
 }
