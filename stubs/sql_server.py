@@ -351,6 +351,8 @@ class Connection(socketserver.BaseRequestHandler):
                 self.send(done(0xFD, 0x20))
             elif kind in (0x01, 0x03):
                 self.send(self.run(kind, data[struct.unpack("<I", data[:4])[0]:]))
+            else:
+                self.send(reply([], Sql_Error(102, "Incorrect syntax near request type 0x%02X." % kind), False))
 
     def run(self, kind, data):
         database = self.server.database
@@ -359,7 +361,7 @@ class Connection(socketserver.BaseRequestHandler):
                 results = database.execute(data.decode("utf-16-le"))
                 return reply(results, None, False)
             name, parameters = read_rpc(data)
-            if name.lower() != "sp_helptext" or "@objname" not in parameters:
+            if Parser(name).name().lower() != "sp_helptext" or parameters.get("@objname") is None:
                 raise syntax_error(name)
             return reply([database.help_text(parameters["@objname"])], None, True)
         except Sql_Error as error:

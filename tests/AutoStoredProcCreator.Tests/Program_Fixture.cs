@@ -20,7 +20,7 @@ namespace AutoStoredProcCreator.Tests
     {
         public readonly string Advert_Url;
         public readonly string Conn_Str;
-        private readonly List<Process> Stand_Ins = new List<Process>();
+        private readonly List<Process> Started = new List<Process>();
 
         public Program_Fixture()
         {
@@ -34,7 +34,7 @@ namespace AutoStoredProcCreator.Tests
             Set_Setting("advert_service_url", Advert_Url);
             Set_Setting("dbconn", Conn_Str);
             // Minimising needs a window manager.
-            Stand_Ins.Add(Process.Start("openbox"));
+            Started.Add(Process.Start("openbox"));
         }
 
         private string Start_Stand_In(string Script)
@@ -48,7 +48,7 @@ namespace AutoStoredProcCreator.Tests
             Info.UseShellExecute = false;
             Info.RedirectStandardOutput = true;
             Process Stand_In = Process.Start(Info);
-            Stand_Ins.Add(Stand_In);
+            Started.Add(Stand_In);
             // "listening on ...:PORT" or "listening on http://...:PORT/"
             return Stand_In.StandardOutput.ReadLine().TrimEnd('/').Split(':').Last();
         }
@@ -110,9 +110,9 @@ namespace AutoStoredProcCreator.Tests
 
         public void Dispose()
         {
-            foreach (Process Stand_In in Stand_Ins)
+            foreach (Process Running in Started.Where(p => !p.HasExited))
             {
-                Stand_In.Kill();
+                Running.Kill();
             }
         }
     }
