@@ -60,6 +60,7 @@ namespace AutoStoredProcCreator
                 if (components != null) 
                 {
                     components.Dispose();
+                    notifyIcon1.Dispose();
                 }
             }
             base.Dispose( disposing );
