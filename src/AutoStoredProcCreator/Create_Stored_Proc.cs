@@ -36,6 +36,7 @@ namespace AutoStoredProcCreator
 
 
             string Primary_Key = "";            
+            string Table_Name_Sql = "[" + (Table_Name ?? "").Replace("]", "]]") + "]";
 
             
             string sql = "Select b.colid,b.name as [column],c.name as type,b.length,b.cdefault from sysobjects a, syscolumns b, systypes c where a.name = '" + (Table_Name ?? "").Replace("'", "''") + "' and a.id = b.id and b.xtype = c.xtype and c.name <> 'sysname' order by b.colid";
@@ -43,17 +44,20 @@ namespace AutoStoredProcCreator
             Data data = new Data(Registry_SubKey);
             SqlDataReader Sqldr = data.OpenDataReader_SQL(sql);
 
-            string x = "CREATE PROCEDURE Process_" + Table_Name + "" + AddWhat;
+            string x = "CREATE PROCEDURE [Process_" + (Table_Name ?? "").Replace("]", "]]") + "]" + AddWhat;
             x = x + "(" + AddWhat;
             x = x + "" + tab + "@Mode int," + AddWhat;
 
             while (Sqldr.Read())
             {
                 int Length = Convert.ToInt32(Sqldr["length"]);
-                if (Sqldr["type"].ToString() == "nvarchar")
+                if (Sqldr["type"].ToString().EndsWith("char") || Sqldr["type"].ToString().EndsWith("binary"))
                 {
-                    Length = Length / 2;
-                    x = x + "" + tab + "@" + Sqldr["column"].ToString() + " " + Sqldr["type"].ToString() + " (" + Length.ToString() + ") = null," + AddWhat;
+                    if (Sqldr["type"].ToString().StartsWith("n"))
+                    {
+                        Length = Length / 2;
+                    }
+                    x = x + "" + tab + "@" + Sqldr["column"].ToString() + " " + Sqldr["type"].ToString() + " (" + (Length > 0 ? Length.ToString() : "max") + ") = null," + AddWhat;
                 }
                 else
                 {
@@ -86,10 +90,10 @@ namespace AutoStoredProcCreator
             Sqldr.Close();
 
             x = x.Substring(0, x.LastIndexOf(","));
-            Insert_Columns = Insert_Columns.Substring(0, Insert_Columns.LastIndexOf(","));
-            Insert_Ref_Columns = Insert_Ref_Columns.Substring(0, Insert_Ref_Columns.LastIndexOf(","));
-            Update_Columns = Update_Columns.Substring(0, Update_Columns.LastIndexOf(","));
-            Update_Ref_Columns = Update_Ref_Columns.Substring(0, Update_Ref_Columns.LastIndexOf(","));
+            Insert_Columns = Insert_Columns.TrimEnd(',');
+            Insert_Ref_Columns = Insert_Ref_Columns.TrimEnd(',');
+            Update_Columns = Update_Columns.TrimEnd(',');
+            Update_Ref_Columns = Update_Ref_Columns.TrimEnd(',');
 
             x = x + AddWhat + ")" + AddWhat;
             x = x + "AS" + AddWhat + AddWhat;
@@ -101,11 +105,11 @@ namespace AutoStoredProcCreator
             x = x + "" + tab + "set @Temp_ID = -1" + AddWhat;
 
 
-            x = x + "" + tab + "Select @Temp_ID = " + Primary_Key_Field + " From "+ Table_Name +" where "+ Primary_Key_Field + " = @" + Primary_Key_Field + AddWhat;
+            x = x + "" + tab + "Select @Temp_ID = " + Primary_Key_Field + " From "+ Table_Name_Sql +" where "+ Primary_Key_Field + " = @" + Primary_Key_Field + AddWhat;
             x = x + "" + tab + "if @Temp_ID >0" + AddWhat;
             x = x + "" + tab + "BEGIN" + AddWhat;
 
-            x = x + "" + tab + "UPDATE " + Table_Name + " SET " + AddWhat;
+            x = x + "" + tab + "UPDATE " + Table_Name_Sql + " SET " + AddWhat;
 
                
             // Update Section
@@ -134,7 +138,7 @@ namespace AutoStoredProcCreator
             x = x + "" + tab + "END" + AddWhat;
             x = x + "" + tab + "ELSE" + AddWhat;
             x = x + "" + tab + "BEGIN" + AddWhat;
-            x = x + "" + tab + tab + "INSERT INTO " + Table_Name + "(" + Update_Columns + ") values " + AddWhat;
+            x = x + "" + tab + tab + "INSERT INTO " + Table_Name_Sql + "(" + Update_Columns + ") values " + AddWhat;
             x = x + "" + tab + tab + "(" + Update_Ref_Columns + ")" + AddWhat;
             x = x + "" + tab + tab + "SELECT @@IDENTITY" + AddWhat + AddWhat;
 
@@ -156,7 +160,7 @@ namespace AutoStoredProcCreator
 
 
 
-            x = x + "" + tab + "UPDATE " + Table_Name + " SET " + AddWhat;
+            x = x + "" + tab + "UPDATE " + Table_Name_Sql + " SET " + AddWhat;
 
             for (int i = 0; i < arrInsertColumns.Count; i++)
             {
@@ -187,7 +191,7 @@ namespace AutoStoredProcCreator
             x = x + "IF @Mode = 3" + AddWhat;
             x = x + "BEGIN" + AddWhat;
 
-            x = x + "" + tab + "UPDATE " + Table_Name + " SET Deleted = 1, Modified = getdate() WHERE " + Primary_Key + "= @" + Primary_Key + AddWhat;
+            x = x + "" + tab + "UPDATE " + Table_Name_Sql + " SET Deleted = 1, Modified = getdate() WHERE " + Primary_Key + "= @" + Primary_Key + AddWhat;
 
             x = x + "END" + AddWhat + AddWhat;
 
@@ -197,7 +201,7 @@ namespace AutoStoredProcCreator
             x = x + "IF @Mode = 4" + AddWhat;
             x = x + "BEGIN" + AddWhat;
 
-            x = x + "" + tab + "DELETE FROM " + Table_Name + " WHERE " + Primary_Key + "= @" + Primary_Key + AddWhat;
+            x = x + "" + tab + "DELETE FROM " + Table_Name_Sql + " WHERE " + Primary_Key + "= @" + Primary_Key + AddWhat;
 
             x = x + "END" + AddWhat + AddWhat;
 
@@ -207,7 +211,7 @@ namespace AutoStoredProcCreator
             x = x + "IF @Mode = 5" + AddWhat;
             x = x + "BEGIN" + AddWhat;
 
-            x = x + "" + tab + "SELECT * FROM " + Table_Name + " WHERE " + Primary_Key + "= @" + Primary_Key + " and Deleted = 0 and Active = 1 " + AddWhat;
+            x = x + "" + tab + "SELECT * FROM " + Table_Name_Sql + " WHERE " + Primary_Key + "= @" + Primary_Key + " and Deleted = 0 and Active = 1 " + AddWhat;
 
             x = x + "END" + AddWhat + AddWhat;
 
@@ -217,7 +221,7 @@ namespace AutoStoredProcCreator
             x = x + "IF @Mode = 51" + AddWhat;
             x = x + "BEGIN" + AddWhat;
 
-            x = x + "" + tab + "SELECT * FROM " + Table_Name + " WHERE Deleted = 0 and Active = 1 order by " + Primary_Key + AddWhat;
+            x = x + "" + tab + "SELECT * FROM " + Table_Name_Sql + " WHERE Deleted = 0 and Active = 1 order by " + Primary_Key + AddWhat;
 
             x = x + "END" + AddWhat + AddWhat;
 

@@ -39,7 +39,7 @@ namespace AutoStoredProcCreator
                 oConn = new SqlConnection(connStr);
               }
             }
-            catch (SqlException ex1)
+            catch (Exception ex1)
             {
               MessageBox.Show(ex1.Message); // This is really bad.
             }
@@ -270,6 +270,12 @@ namespace AutoStoredProcCreator
                 // it.
                 return null;
             }
+            catch
+            {
+                if (mustCloseConnection)
+                    cmd.Connection.Close();
+                throw;
+            }
         }
 
         //======================================================================
@@ -349,11 +355,19 @@ namespace AutoStoredProcCreator
             //Create and prepare a command object
             SqlCommand command = new SqlCommand(spName, oConn);
             command.CommandType = CommandType.StoredProcedure;
+            bool mustCloseConnection = false;
 
             //Retrive the parameters for the stored procedure
-            oConn.Open();
-            SqlCommandBuilder.DeriveParameters(command);
-            oConn.Close();
+            try
+            {
+                PrepareCommand(command, Transaction, CommandType.StoredProcedure, spName, null, out mustCloseConnection);
+                SqlCommandBuilder.DeriveParameters(command);
+            }
+            finally
+            {
+                if (mustCloseConnection)
+                    oConn.Close();
+            }
 
             if (!includereturnValueParameter)
             {

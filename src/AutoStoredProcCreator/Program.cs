@@ -517,7 +517,7 @@ namespace AutoStoredProcCreator
                 AlterTable = true;
                 Add_Sql += "Created datetime default getdate() not null, ";
             }
-            if (ck_Created_By.Checked && Col_ids.IndexOf("CreatedByUserID") < 0 )
+            if (ck_Created_By.Checked && Col_ids.IndexOf("CreatedByUserID") < 0 && Col_ids.IndexOf("CREATEDBYUSERID") < 0 && Col_ids.IndexOf("createdbyuserid") < 0)
             {
                 AlterTable = true;
                 Add_Sql += "CreatedByUserID int, ";
@@ -527,7 +527,7 @@ namespace AutoStoredProcCreator
                 AlterTable = true;
                 Add_Sql += "Modified datetime default getdate() not null, ";
             }
-            if (ck_Modified_By.Checked && Col_ids.IndexOf("ModifiedByUserID") < 0)
+            if (ck_Modified_By.Checked && Col_ids.IndexOf("ModifiedByUserID") < 0 && Col_ids.IndexOf("MODIFIEDBYUSERID") < 0 && Col_ids.IndexOf("modifiedbyuserid") < 0)
             {
                 AlterTable = true;
                 Add_Sql += "ModifiedByUserID int, ";
@@ -653,6 +653,7 @@ namespace AutoStoredProcCreator
             ArrayList AllowNullsField = new ArrayList();
             string AllowNullsVarStr = "";
             string PrimeryKeyField = "";
+            string TableNameSql = "[" + txtTableName.Text.Replace("]", "]]") + "]";
 
 
             Sql = "Select b.colid,b.name as [column],c.name as type,b.length,b.cdefault from sysobjects a, syscolumns b, systypes c where a.name = '" + txtTableName.Text.Replace("'", "''") + "' and a.id = b.id and b.xtype = c.xtype and c.name <> 'sysname' order by b.colid";
@@ -668,7 +669,7 @@ namespace AutoStoredProcCreator
             Data MyFuncLib = new Data(txt_dbconn.Text);
             System.Data.SqlClient.SqlDataReader myreader = MyFuncLib.OpenDataReader_SQL(Sql);
 
-            string ProcStrMain = "CREATE PROCEDURE Process_" + txtTableName.Text + newline;
+            string ProcStrMain = "CREATE PROCEDURE [Process_" + txtTableName.Text.Replace("]", "]]") + "]" + newline;
             ProcStrMain += "(" + newline;
             ProcStrMain += tabspace + "@Mode int," + newline;
             if (myreader.HasRows)
@@ -676,11 +677,14 @@ namespace AutoStoredProcCreator
                 while (myreader.Read())
                 {
                     int DataCol_Length = Convert.ToInt32(myreader["length"]);
-                    //Fix for nvarchar : -nvarchar lenght returned is 2x in size, divide from returned result to get correct char size.
-                    if (myreader["type"].ToString() == "nvarchar")
+                    //Fix for nvarchar and nchar : -their lenght returned is 2x in size, divide from returned result to get correct char size. A length of -1 stands for max.
+                    if (myreader["type"].ToString().EndsWith("char") || myreader["type"].ToString().EndsWith("binary"))
                     {
-                        DataCol_Length = DataCol_Length / 2;
-                        ProcStrMain += tabspace + "@" + myreader["column"].ToString() + " " + myreader["type"].ToString() + " (" + DataCol_Length.ToString() + ") = null," + newline;
+                        if (myreader["type"].ToString().StartsWith("n"))
+                        {
+                            DataCol_Length = DataCol_Length / 2;
+                        }
+                        ProcStrMain += tabspace + "@" + myreader["column"].ToString() + " " + myreader["type"].ToString() + " (" + (DataCol_Length > 0 ? DataCol_Length.ToString() : "max") + ") = null," + newline;
 
                     }
                     else
@@ -713,6 +717,7 @@ namespace AutoStoredProcCreator
             }
             else
             {
+                myreader.Close();
                 MessageBox.Show("Table not found, please check you have supplied a valid table name for the database");
                 return;
             }
@@ -720,10 +725,10 @@ namespace AutoStoredProcCreator
             myreader.Close();
 
             ProcStrMain = ProcStrMain.Substring(0, (ProcStrMain.LastIndexOf(",")));
-            TableFields = TableFields.Substring(0, (TableFields.LastIndexOf(",")));
-            PrimaryKeyStr = PrimaryKeyStr.Substring(0, (PrimaryKeyStr.LastIndexOf(",")));
-            AllowNullsVarStr = AllowNullsVarStr.Substring(0, (AllowNullsVarStr.LastIndexOf(",")));
-            PrimaryKeyVarStr = PrimaryKeyVarStr.Substring(0, (PrimaryKeyVarStr.LastIndexOf(",")));
+            TableFields = TableFields.TrimEnd(',');
+            PrimaryKeyStr = PrimaryKeyStr.TrimEnd(',');
+            AllowNullsVarStr = AllowNullsVarStr.TrimEnd(',');
+            PrimaryKeyVarStr = PrimaryKeyVarStr.TrimEnd(',');
 
             ProcStrMain += newline + ")" + newline;
             ProcStrMain += "AS" + newline + newline;
@@ -732,7 +737,7 @@ namespace AutoStoredProcCreator
             ProcStrMain += "--  INSERT" + newline;
             ProcStrMain += "IF @Mode = 1" + newline;
             ProcStrMain += "BEGIN" + newline;
-            ProcStrMain += tabspace + "INSERT INTO " + txtTableName.Text + "(" + TableFields + ") values " + newline;
+            ProcStrMain += tabspace + "INSERT INTO " + TableNameSql + "(" + TableFields + ") values " + newline;
             ProcStrMain += tabspace + "(" + AllowNullsVarStr + ")" + newline;
             ProcStrMain += tabspace + "SELECT @@IDENTITY" + newline + newline;
             ProcStrMain += "END" + newline + newline;
@@ -741,7 +746,7 @@ namespace AutoStoredProcCreator
             ProcStrMain += "--  UPDATE" + newline;
             ProcStrMain += "IF @Mode = 2" + newline;
             ProcStrMain += "BEGIN" + newline;
-            ProcStrMain += tabspace + "UPDATE " + txtTableName.Text + " SET " + newline;
+            ProcStrMain += tabspace + "UPDATE " + TableNameSql + " SET " + newline;
             for (int i = 0; i < AllowNullsField.Count; i++) // primarykey is Identity int so it is not part of the update sql
             {
                 if (AllowNullsField[i].ToString().ToLower() != "created" && AllowNullsField[i].ToString().ToLower() != "deleted"
@@ -768,7 +773,7 @@ namespace AutoStoredProcCreator
                 ProcStrMain += "--  SOFT DELETE" + newline;
                 ProcStrMain += "IF @Mode = 3" + newline;
                 ProcStrMain += "BEGIN" + newline;
-                string Soft_Delete_SQL = "UPDATE " + txtTableName.Text + " SET Deleted = 1 ";
+                string Soft_Delete_SQL = "UPDATE " + TableNameSql + " SET Deleted = 1 ";
                 if (ck_Modified.Checked)
                 {
                      Soft_Delete_SQL += ",Modified = getdate() ";
@@ -798,7 +803,7 @@ namespace AutoStoredProcCreator
             ProcStrMain += "--  REMOVE" + newline;
             ProcStrMain += "IF @Mode = 4" + newline;
             ProcStrMain += "BEGIN" + newline;
-            ProcStrMain += tabspace + "DELETE FROM " + txtTableName.Text + " WHERE " + PrimeryKeyField + "= @" + PrimeryKeyField + newline;
+            ProcStrMain += tabspace + "DELETE FROM " + TableNameSql + " WHERE " + PrimeryKeyField + "= @" + PrimeryKeyField + newline;
             ProcStrMain += "END" + newline + newline;
 
 
@@ -807,7 +812,7 @@ namespace AutoStoredProcCreator
             ProcStrMain += "--  SELECT" + newline;
             ProcStrMain += "IF @Mode = 5" + newline;
             ProcStrMain += "BEGIN" + newline;
-            ProcStrMain += tabspace + "SELECT * FROM " + txtTableName.Text + " WHERE " + PrimeryKeyField + "= @" + PrimeryKeyField;
+            ProcStrMain += tabspace + "SELECT * FROM " + TableNameSql + " WHERE " + PrimeryKeyField + "= @" + PrimeryKeyField;
             if (this.ck_Deleted.Checked)
                 ProcStrMain += " and Deleted = 0 ";
             if (this.ck_Active.Checked)

@@ -54,14 +54,14 @@ namespace AutoStoredProcCreator.Tests
 
                 Assert.Equal(new[] { "OrderID", "Item", "Quantity", "Created", "CreatedByUserID", "Modified", "ModifiedByUserID", "Deleted", "Active" }, Catalog_Columns(Form));
                 string Proc = Find<TextBox>(Form, "textBox1").Text;
-                Assert.StartsWith("CREATE PROCEDURE Process_Orders\r\n(\r\n     @Mode int,\r\n     @OrderID int = null,\r\n     @Item nvarchar (50) = null,", Proc);
+                Assert.StartsWith("CREATE PROCEDURE [Process_Orders]\r\n(\r\n     @Mode int,\r\n     @OrderID int = null,\r\n     @Item nvarchar (50) = null,", Proc);
                 for (int Mode = 1; Mode <= 5; Mode++)
                 {
                     Assert.Contains("IF @Mode = " + Mode + "\r\n", Proc);
                 }
-                Assert.Contains("INSERT INTO Orders(Item,Quantity,Created,CreatedByUserID,Modified,ModifiedByUserID,Deleted,Active)", Proc);
+                Assert.Contains("INSERT INTO [Orders](Item,Quantity,Created,CreatedByUserID,Modified,ModifiedByUserID,Deleted,Active)", Proc);
                 Assert.Contains("Modified = getdate(),", Proc);
-                Assert.Contains("SELECT * FROM Orders WHERE OrderID= @OrderID and Deleted = 0  and Active = 1", Proc);
+                Assert.Contains("SELECT * FROM [Orders] WHERE OrderID= @OrderID and Deleted = 0  and Active = 1", Proc);
 
                 string Text = "";
                 SqlDataReader Reader = new Data(Stand_Ins.Conn_Str).OpenDataReader("sp_helptext", new SqlParameter("@objname", "Process_Orders"));
@@ -87,7 +87,20 @@ namespace AutoStoredProcCreator.Tests
                 string Proc = Find<TextBox>(Form, "textBox1").Text;
                 Assert.DoesNotContain("IF @Mode = 3", Proc);
                 Assert.Contains("IF @Mode = 4", Proc);
-                Assert.Contains("SELECT * FROM Products WHERE ProductID= @ProductID\r\n", Proc);
+                Assert.Contains("SELECT * FROM [Products] WHERE ProductID= @ProductID\r\n", Proc);
+            }
+        }
+
+        [Fact]
+        public void Generate_Sizes_Text_Parameters_Of_Columns_That_All_Have_Defaults()
+        {
+            new Data(Stand_Ins.Conn_Str).Execute_SQL("CREATE TABLE Settings (SettingID int IDENTITY PRIMARY KEY, Code varchar(20) DEFAULT '', Label nchar(10) DEFAULT N'', Notes nvarchar(max) DEFAULT N'')");
+            using (Form1 Form = Show_Form("Settings"))
+            {
+                Find<RadioButton>(Form, "rbOff").Checked = true;
+                Assert.Equal(new[] { "Stored Proc : Process_Settings has been successfully created in the SQL Server Database" }, Generate(Form));
+
+                Assert.Contains("     @Code varchar (20) = null,\r\n     @Label nchar (10) = null,\r\n     @Notes nvarchar (max) = null\r\n)", Find<TextBox>(Form, "textBox1").Text);
             }
         }
 
