@@ -38,6 +38,7 @@ namespace AutoCodeCreator
             }
             catch { }
 
+            myPing.Dispose();
             return returnValue;
         }
 
@@ -64,6 +65,7 @@ namespace AutoCodeCreator
                 if (response != null)
                 {
                     result = new StreamReader(response.GetResponseStream()).ReadToEnd().Trim();
+                    response.Close();
 
                     result = result.Replace("\\", "");
                     result = result.Substring(1, result.Length - 2);

@@ -24,9 +24,6 @@ namespace AutoStoredProcCreator.Tests
 
         public Program_Fixture()
         {
-            // GetAdverts leaves its response open, and each shown form calls it: more than the two
-            // connections that a host gets by default.
-            System.Net.ServicePointManager.DefaultConnectionLimit = 100;
             Advert_Url = "http://127.0.0.1:" + Start_Stand_In("advert_service.py") + "/";
             Conn_Str = "server=127.0.0.1," + Start_Stand_In("sql_server.py") + ";database=Example;uid=sa;pwd=x";
             Set_Setting("ping_host_1", "127.0.0.1");
