@@ -20,7 +20,7 @@ namespace AutoStoredProcCreator
 
         }
 
-        public static string Get_Stored_Proc(string Registry_SubKey, string Table_Name, string Primary_Key_Field)
+        public static string Get_Stored_Proc(string Connection_String, string Table_Name, string Primary_Key_Field)
         {
 
             string AddWhat = "\r\n";
@@ -41,7 +41,7 @@ namespace AutoStoredProcCreator
             
             string sql = "Select b.colid,b.name as [column],c.name as type,b.length,b.cdefault from sysobjects a, syscolumns b, systypes c where a.name = '" + (Table_Name ?? "").Replace("'", "''") + "' and a.id = b.id and b.xtype = c.xtype and c.name <> 'sysname' order by b.colid";
 
-            Data data = new Data(Registry_SubKey);
+            Data data = new Data(Connection_String);
             SqlDataReader Sqldr = data.OpenDataReader_SQL(sql);
 
             string x = "CREATE PROCEDURE [Process_" + (Table_Name ?? "").Replace("]", "]]") + "]" + AddWhat;

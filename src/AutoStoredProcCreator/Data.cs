@@ -12,31 +12,28 @@ namespace AutoStoredProcCreator
         private SqlConnection oConn;
         private SqlTransaction Transaction;
 
-        public Data(string Registry_SubKey)
+        public Data(string Connection_String)
         {
-            InitDatabaseConnection(Registry_SubKey);
+            InitDatabaseConnection(Connection_String);
         }
 
         public string Get_Connection_String(string Registry_SubKey)
         {
-          string connStr = "";
-          connStr = ReadRegistry.Get_Reg_Value(Registry_SubKey, "dbcon");
-          return connStr;
+          return ReadRegistry.Get_Reg_Value(Registry_SubKey, "dbcon");
         }
         //======================================================================
         // Initializes the connection to the Database.  If the connection
         // can't be created then a message box with the error is displayed.
         //======================================================================
-        private void InitDatabaseConnection( string Registry_SubKey)
+        private void InitDatabaseConnection( string Connection_String)
         {
             try
             {
-              string connStr = Registry_SubKey;
               // With an empty string oConn stays null, and any later call that uses the connection
               // throws NullReferenceException.
-              if (connStr != "")
+              if (Connection_String != "")
               {
-                oConn = new SqlConnection(connStr);
+                oConn = new SqlConnection(Connection_String);
               }
             }
             catch (Exception ex1)
