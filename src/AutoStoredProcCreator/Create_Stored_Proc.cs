@@ -23,7 +23,7 @@ namespace AutoStoredProcCreator
         public static string Get_Stored_Proc(string Connection_String, string Table_Name, string Primary_Key_Field)
         {
 
-            string AddWhat = "\r\n";
+            string newline = "\r\n";
             string tab = "     ";
 
             string Insert_Columns = "";
@@ -44,9 +44,9 @@ namespace AutoStoredProcCreator
             Data data = new Data(Connection_String);
             SqlDataReader Sqldr = data.OpenDataReader_SQL(sql);
 
-            string x = "CREATE PROCEDURE [Process_" + (Table_Name ?? "").Replace("]", "]]") + "]" + AddWhat;
-            x = x + "(" + AddWhat;
-            x = x + "" + tab + "@Mode int," + AddWhat;
+            string Proc_Str = "CREATE PROCEDURE [Process_" + (Table_Name ?? "").Replace("]", "]]") + "]" + newline;
+            Proc_Str = Proc_Str + "(" + newline;
+            Proc_Str = Proc_Str + "" + tab + "@Mode int," + newline;
 
             while (Sqldr.Read())
             {
@@ -57,11 +57,11 @@ namespace AutoStoredProcCreator
                     {
                         Length = Length / 2;
                     }
-                    x = x + "" + tab + "@" + Sqldr["column"].ToString() + " " + Sqldr["type"].ToString() + " (" + (Length > 0 ? Length.ToString() : "max") + ") = null," + AddWhat;
+                    Proc_Str = Proc_Str + "" + tab + "@" + Sqldr["column"].ToString() + " " + Sqldr["type"].ToString() + " (" + (Length > 0 ? Length.ToString() : "max") + ") = null," + newline;
                 }
                 else
                 {
-                    x = x + "" + tab + "@" + Sqldr["column"].ToString() + " " + Sqldr["type"].ToString() + " = null," + AddWhat;
+                    Proc_Str = Proc_Str + "" + tab + "@" + Sqldr["column"].ToString() + " " + Sqldr["type"].ToString() + " = null," + newline;
                 }
 
 
@@ -89,27 +89,27 @@ namespace AutoStoredProcCreator
 
             Sqldr.Close();
 
-            x = x.Substring(0, x.LastIndexOf(","));
+            Proc_Str = Proc_Str.Substring(0, Proc_Str.LastIndexOf(","));
             Insert_Columns = Insert_Columns.TrimEnd(',');
             Insert_Ref_Columns = Insert_Ref_Columns.TrimEnd(',');
             Update_Columns = Update_Columns.TrimEnd(',');
             Update_Ref_Columns = Update_Ref_Columns.TrimEnd(',');
 
-            x = x + AddWhat + ")" + AddWhat;
-            x = x + "AS" + AddWhat + AddWhat;
+            Proc_Str = Proc_Str + newline + ")" + newline;
+            Proc_Str = Proc_Str + "AS" + newline + newline;
 
-            x = x + "--  INSERT/UPDATE DEPENDING" + AddWhat;
-            x = x + "IF @Mode = 1" + AddWhat;
-            x = x + "BEGIN" + AddWhat;
-            x = x + "" + tab + "DECLARE @Temp_ID int" + AddWhat;
-            x = x + "" + tab + "set @Temp_ID = -1" + AddWhat;
+            Proc_Str = Proc_Str + "--  INSERT/UPDATE DEPENDING" + newline;
+            Proc_Str = Proc_Str + "IF @Mode = 1" + newline;
+            Proc_Str = Proc_Str + "BEGIN" + newline;
+            Proc_Str = Proc_Str + "" + tab + "DECLARE @Temp_ID int" + newline;
+            Proc_Str = Proc_Str + "" + tab + "set @Temp_ID = -1" + newline;
 
 
-            x = x + "" + tab + "Select @Temp_ID = " + Primary_Key_Field + " From "+ Table_Name_Sql +" where "+ Primary_Key_Field + " = @" + Primary_Key_Field + AddWhat;
-            x = x + "" + tab + "if @Temp_ID >0" + AddWhat;
-            x = x + "" + tab + "BEGIN" + AddWhat;
+            Proc_Str = Proc_Str + "" + tab + "Select @Temp_ID = " + Primary_Key_Field + " From "+ Table_Name_Sql +" where "+ Primary_Key_Field + " = @" + Primary_Key_Field + newline;
+            Proc_Str = Proc_Str + "" + tab + "if @Temp_ID >0" + newline;
+            Proc_Str = Proc_Str + "" + tab + "BEGIN" + newline;
 
-            x = x + "" + tab + "UPDATE " + Table_Name_Sql + " SET " + AddWhat;
+            Proc_Str = Proc_Str + "" + tab + "UPDATE " + Table_Name_Sql + " SET " + newline;
 
                
             // Update Section
@@ -119,34 +119,32 @@ namespace AutoStoredProcCreator
                 {
                     if (arrInsertColumns[i].ToString().ToLower() == "modified")
                     {
-                        x = x + "" + tab + tab + arrInsertColumns[i].ToString() + " = getdate()," + AddWhat;// DO MODIFIED DATE
+                        Proc_Str = Proc_Str + "" + tab + tab + arrInsertColumns[i].ToString() + " = getdate()," + newline;// DO MODIFIED DATE
                     }
                     else
                     {
-                        x = x + "" + tab + tab + arrInsertColumns[i].ToString() + " = @" + arrInsertColumns[i].ToString() + "," + AddWhat;
+                        Proc_Str = Proc_Str + "" + tab + tab + arrInsertColumns[i].ToString() + " = @" + arrInsertColumns[i].ToString() + "," + newline;
                     }
                 
                 }
             }
 
-            x = Strip_Last_Comma(x);
-            x = x + AddWhat + "" + tab + "WHERE " + AddWhat;
-            x = x + "" + tab + tab + Primary_Key + "= @" + Primary_Key + AddWhat;
+            Proc_Str = Strip_Last_Comma(Proc_Str);
+            Proc_Str = Proc_Str + newline + "" + tab + "WHERE " + newline;
+            Proc_Str = Proc_Str + "" + tab + tab + Primary_Key + "= @" + Primary_Key + newline;
 
-            x = x + "" + tab + tab + "SELECT @Temp_ID" + AddWhat;
+            Proc_Str = Proc_Str + "" + tab + tab + "SELECT @Temp_ID" + newline;
 
-            x = x + "" + tab + "END" + AddWhat;
-            x = x + "" + tab + "ELSE" + AddWhat;
-            x = x + "" + tab + "BEGIN" + AddWhat;
-            x = x + "" + tab + tab + "INSERT INTO " + Table_Name_Sql + "(" + Update_Columns + ") values " + AddWhat;
-            x = x + "" + tab + tab + "(" + Update_Ref_Columns + ")" + AddWhat;
-            x = x + "" + tab + tab + "SELECT @@IDENTITY" + AddWhat + AddWhat;
+            Proc_Str = Proc_Str + "" + tab + "END" + newline;
+            Proc_Str = Proc_Str + "" + tab + "ELSE" + newline;
+            Proc_Str = Proc_Str + "" + tab + "BEGIN" + newline;
+            Proc_Str = Proc_Str + "" + tab + tab + "INSERT INTO " + Table_Name_Sql + "(" + Update_Columns + ") values " + newline;
+            Proc_Str = Proc_Str + "" + tab + tab + "(" + Update_Ref_Columns + ")" + newline;
+            Proc_Str = Proc_Str + "" + tab + tab + "SELECT @@IDENTITY" + newline + newline;
 
-            x = x + "" + tab + "END" + AddWhat;
+            Proc_Str = Proc_Str + "" + tab + "END" + newline;
 
-            x = x + "END" + AddWhat + AddWhat;
-
-
+            Proc_Str = Proc_Str + "END" + newline + newline;
 
 
 
@@ -154,13 +152,15 @@ namespace AutoStoredProcCreator
 
 
 
-            x = x + "--  UPDATE" + AddWhat;
-            x = x + "IF @Mode = 2" + AddWhat;
-            x = x + "BEGIN" + AddWhat;
+
+
+            Proc_Str = Proc_Str + "--  UPDATE" + newline;
+            Proc_Str = Proc_Str + "IF @Mode = 2" + newline;
+            Proc_Str = Proc_Str + "BEGIN" + newline;
 
 
 
-            x = x + "" + tab + "UPDATE " + Table_Name_Sql + " SET " + AddWhat;
+            Proc_Str = Proc_Str + "" + tab + "UPDATE " + Table_Name_Sql + " SET " + newline;
 
             for (int i = 0; i < arrInsertColumns.Count; i++)
             {
@@ -169,65 +169,65 @@ namespace AutoStoredProcCreator
 
                         if (arrInsertColumns[i].ToString().ToLower() == "modified")
                         {
-                            x = x + "" + tab + tab + arrInsertColumns[i].ToString() + " = getdate()," + AddWhat;// DO MODIFIED DATE
+                            Proc_Str = Proc_Str + "" + tab + tab + arrInsertColumns[i].ToString() + " = getdate()," + newline;// DO MODIFIED DATE
                         }
                         else
                         {
-                            x = x + "" + tab + tab + arrInsertColumns[i].ToString() + " = @" + arrInsertColumns[i].ToString() + "," + AddWhat;
+                            Proc_Str = Proc_Str + "" + tab + tab + arrInsertColumns[i].ToString() + " = @" + arrInsertColumns[i].ToString() + "," + newline;
                         
                         }
                     }
                 }
 
-                x = Strip_Last_Comma(x);
-                x = x + AddWhat + "" + tab + "WHERE " + AddWhat;
-                x = x + "" + tab + tab + Primary_Key + "= @" + Primary_Key + AddWhat;
+                Proc_Str = Strip_Last_Comma(Proc_Str);
+                Proc_Str = Proc_Str + newline + "" + tab + "WHERE " + newline;
+                Proc_Str = Proc_Str + "" + tab + tab + Primary_Key + "= @" + Primary_Key + newline;
 
-                x = x + "END" + AddWhat + AddWhat;
+                Proc_Str = Proc_Str + "END" + newline + newline;
 
             // DELETE
 
-            x = x + "--  DELETE" + AddWhat;
-            x = x + "IF @Mode = 3" + AddWhat;
-            x = x + "BEGIN" + AddWhat;
+            Proc_Str = Proc_Str + "--  DELETE" + newline;
+            Proc_Str = Proc_Str + "IF @Mode = 3" + newline;
+            Proc_Str = Proc_Str + "BEGIN" + newline;
 
-            x = x + "" + tab + "UPDATE " + Table_Name_Sql + " SET Deleted = 1, Modified = getdate() WHERE " + Primary_Key + "= @" + Primary_Key + AddWhat;
+            Proc_Str = Proc_Str + "" + tab + "UPDATE " + Table_Name_Sql + " SET Deleted = 1, Modified = getdate() WHERE " + Primary_Key + "= @" + Primary_Key + newline;
 
-            x = x + "END" + AddWhat + AddWhat;
+            Proc_Str = Proc_Str + "END" + newline + newline;
 
 
             // REMOVE
-            x = x + "--  REMOVE" + AddWhat;
-            x = x + "IF @Mode = 4" + AddWhat;
-            x = x + "BEGIN" + AddWhat;
+            Proc_Str = Proc_Str + "--  REMOVE" + newline;
+            Proc_Str = Proc_Str + "IF @Mode = 4" + newline;
+            Proc_Str = Proc_Str + "BEGIN" + newline;
 
-            x = x + "" + tab + "DELETE FROM " + Table_Name_Sql + " WHERE " + Primary_Key + "= @" + Primary_Key + AddWhat;
+            Proc_Str = Proc_Str + "" + tab + "DELETE FROM " + Table_Name_Sql + " WHERE " + Primary_Key + "= @" + Primary_Key + newline;
 
-            x = x + "END" + AddWhat + AddWhat;
+            Proc_Str = Proc_Str + "END" + newline + newline;
 
             // SELECT
 
-            x = x + "--  SELECT" + AddWhat;
-            x = x + "IF @Mode = 5" + AddWhat;
-            x = x + "BEGIN" + AddWhat;
+            Proc_Str = Proc_Str + "--  SELECT" + newline;
+            Proc_Str = Proc_Str + "IF @Mode = 5" + newline;
+            Proc_Str = Proc_Str + "BEGIN" + newline;
 
-            x = x + "" + tab + "SELECT * FROM " + Table_Name_Sql + " WHERE " + Primary_Key + "= @" + Primary_Key + " and Deleted = 0 and Active = 1 " + AddWhat;
+            Proc_Str = Proc_Str + "" + tab + "SELECT * FROM " + Table_Name_Sql + " WHERE " + Primary_Key + "= @" + Primary_Key + " and Deleted = 0 and Active = 1 " + newline;
 
-            x = x + "END" + AddWhat + AddWhat;
+            Proc_Str = Proc_Str + "END" + newline + newline;
 
             // SELECT ALL
 
-            x = x + "--  SELECT" + AddWhat;
-            x = x + "IF @Mode = 51" + AddWhat;
-            x = x + "BEGIN" + AddWhat;
+            Proc_Str = Proc_Str + "--  SELECT" + newline;
+            Proc_Str = Proc_Str + "IF @Mode = 51" + newline;
+            Proc_Str = Proc_Str + "BEGIN" + newline;
 
-            x = x + "" + tab + "SELECT * FROM " + Table_Name_Sql + " WHERE Deleted = 0 and Active = 1 order by " + Primary_Key + AddWhat;
+            Proc_Str = Proc_Str + "" + tab + "SELECT * FROM " + Table_Name_Sql + " WHERE Deleted = 0 and Active = 1 order by " + Primary_Key + newline;
 
-            x = x + "END" + AddWhat + AddWhat;
+            Proc_Str = Proc_Str + "END" + newline + newline;
 
      
 
-            return x;
+            return Proc_Str;
         }
     }
 }
